@@ -11,7 +11,7 @@ namespace BrivaTia
     {
         private static StreamWriter log;
 
-        private static void Log(string s) { if (log != null) { log.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + s); log.Flush(); } }
+        internal static void Log(string s) { if (log != null) { log.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + s); log.Flush(); } }
 
         private static Dictionary<string, string> Args(string[] args)
         {

@@ -499,6 +499,7 @@ class SetupForm : BaseForm
         int lastSaid = -100;
         inst.Progress = (text, pct) => BeginInvoke(new Action(() =>
         {
+            Program.Log(text);
             // A negative percentage means the step has no known end, so the bar switches to
             // marquee; a known one is clamped to 0..100 because ProgressBar.Value throws outside
             // its range.
@@ -550,6 +551,7 @@ class SetupForm : BaseForm
         busy = false;
         if (err != null)
         {
+            Program.Log("FEHLER " + err);
             Buttons(false, false, true);
             bFinish.Visible = false;
             bCancel.Visible = true;
