@@ -95,8 +95,9 @@ namespace BrivaTia
 		{
 			live.Text = text;
 			// Notification failures are ignored. The text still stays in the live label for screen
-			// readers to read.
-			try { live.AccessibilityObject.RaiseAutomationNotification(System.Windows.Forms.Automation.AutomationNotificationKind.Other, System.Windows.Forms.Automation.AutomationNotificationProcessing.ImportantMostRecent, text); } catch { }
+			// readers to read. The call sits in a lambda of its own, so that a Windows Forms that
+			// lacks it (Mono) fails when the lambda is compiled, inside the try, not when Say is.
+			try { new Action(() => live.AccessibilityObject.RaiseAutomationNotification(System.Windows.Forms.Automation.AutomationNotificationKind.Other, System.Windows.Forms.Automation.AutomationNotificationProcessing.ImportantMostRecent, text)).Invoke(); } catch { }
 		}
 	}
 
