@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Web.Script.Serialization;
+using Microsoft.VisualBasic;
+using Microsoft.Win32;
 
 namespace BrivaTia
 {
@@ -49,6 +51,7 @@ namespace BrivaTia
                 throw new SetupException(Localizer.Translate("err_write", home, ex.Message));
             }
             foreach (Prog p in o.Programs) DownloadProgram(p, Path.Combine(home, "programs", p.Name));
+            if (o.Mode != Mode.Portable) Links(o);
             Report(Localizer.Translate("p_done"), 100);
         }
 
@@ -150,6 +153,46 @@ namespace BrivaTia
             settings["screenreader"] = on;
             Directory.CreateDirectory(home);
             File.WriteAllText(file, json.Serialize(settings));
+        }
+
+        // Shortcuts, autostart, a copy of this setup and the uninstall entry that runs it; the
+        // uninstaller and the next setup run find the installation by them.
+        private void Links(Options o)
+        {
+            Report(Localizer.Translate("p_links"), -1);
+            bool machine = o.Mode == Mode.Machine;
+            string exe = Path.Combine(o.Dir, "Norderen4.exe");
+            string menu = o.StartMenu ? Shortcut(machine ? Environment.SpecialFolder.CommonPrograms : Environment.SpecialFolder.Programs, exe, o.Dir) : "";
+            string desktop = o.Desktop ? Shortcut(machine ? Environment.SpecialFolder.CommonDesktopDirectory : Environment.SpecialFolder.DesktopDirectory, exe, o.Dir) : "";
+            if (o.Autostart)
+                using (RegistryKey run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+                    run.SetValue("Norderen4", "\"" + exe + "\"");
+            string self = typeof(Installer).Assembly.Location;
+            string setup = Path.Combine(o.Dir, Path.GetFileName(self));
+            if (!string.Equals(Path.GetFullPath(self), setup, StringComparison.OrdinalIgnoreCase)) File.Copy(self, setup, true);
+            using (RegistryKey k = (machine ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey(Sys.UninstallKey))
+            {
+                k.SetValue("DisplayName", "Norderen 4");
+                k.SetValue("DisplayVersion", Version);
+                k.SetValue("InstallLocation", o.Dir);
+                k.SetValue("UninstallString", "\"" + setup + "\" /uninstall");
+                k.SetValue("NorderenStartMenu", menu);
+                k.SetValue("NorderenDesktop", desktop);
+            }
+        }
+
+        // "Norderen 4.lnk" in the folder, made through Windows Script Host; "" where the system has no such folder.
+        private static string Shortcut(Environment.SpecialFolder folder, string exe, string dir)
+        {
+            if (Environment.GetFolderPath(folder) == "") return "";
+            string path = Path.Combine(Environment.GetFolderPath(folder), "Norderen 4.lnk");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            dynamic shell = Interaction.CreateObject("WScript.Shell");
+            dynamic link = shell.CreateShortcut(path);
+            link.TargetPath = exe;
+            link.WorkingDirectory = dir;
+            link.Save();
+            return path;
         }
 
         // Downloads one chosen program into its folder; one that fails goes into Failed.

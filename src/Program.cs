@@ -162,9 +162,9 @@ namespace BrivaTia
 
             // Wenn wir selbst aus dem zu loeschenden Ordner laufen, kopieren wir uns heraus
             string self = Path.GetFullPath(Application.ExecutablePath);
-            // Path.GetFullPath with TrimEnd('\\') already normalised d, so appending a backslash
+            // Path.GetFullPath with TrimEnd('\\') already normalised d, so appending a separator
             // keeps a sibling folder sharing the prefix from matching.
-            if (self.StartsWith(d + "\\", StringComparison.OrdinalIgnoreCase))
+            if (self.StartsWith(d + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 string tmp = Path.Combine(Path.GetTempPath(), "NorderenUninstall-" + Guid.NewGuid().ToString("N") + ".exe");
                 // The log is closed before the copy starts so the copy can append to the same log
