@@ -182,15 +182,16 @@ namespace BrivaTia
         }
 
         // "Norderen 4.lnk" in the folder, made through Windows Script Host; "" where the system has no such folder.
-        private static string Shortcut(Environment.SpecialFolder folder, string exe, string dir)
+        private static string Shortcut(Environment.SpecialFolder folder, string exe, string workingDir)
         {
-            if (Environment.GetFolderPath(folder) == "") return "";
-            string path = Path.Combine(Environment.GetFolderPath(folder), "Norderen 4.lnk");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string dir = Environment.GetFolderPath(folder);
+            if (dir == "") return "";
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "Norderen 4.lnk");
             dynamic shell = Interaction.CreateObject("WScript.Shell");
             dynamic link = shell.CreateShortcut(path);
             link.TargetPath = exe;
-            link.WorkingDirectory = dir;
+            link.WorkingDirectory = workingDir;
             link.Save();
             return path;
         }
