@@ -92,7 +92,7 @@ namespace BrivaTia
             if (a.TryGetValue("mode", out v) && v != "") o.Mode = v.StartsWith("m", StringComparison.OrdinalIgnoreCase) ? Mode.Machine : v.StartsWith("p", StringComparison.OrdinalIgnoreCase) ? Mode.Portable : Mode.User;
             if (a.TryGetValue("dir", out v) && v != "") o.Dir = Path.GetFullPath(v); else o.Dir = Sys.DefaultDir(o.Mode);
             if (a.TryGetValue("zip", out v) && v != "") o.Zip = Path.GetFullPath(v);
-            if (a.TryGetValue("screenreader", out v)) o.ScreenReader = v != "0";
+            if (a.TryGetValue("screenreader", out v)) o.ScreenReader = Flag(a, "screenreader", true);
             // Portable installs never get shortcuts or autostart, whatever the flags say.
             o.StartMenu  = o.Mode != Mode.Portable && Flag(a, "startmenu", true);
             o.Desktop    = o.Mode != Mode.Portable && Flag(a, "desktop", true);
@@ -173,9 +173,10 @@ namespace BrivaTia
                 File.Copy(self, tmp, true);
                 List<string> args = new List<string>();
                 // Every parsed argument is forwarded, wrapped in quotes so paths with spaces
-                // survive; flags without a value are passed bare.
+                // survive; flags without a value are passed bare. Trailing backslashes are doubled,
+                // so that they do not escape the closing quote.
                 foreach (KeyValuePair<string, string> kv in a)
-                    args.Add("\"/" + kv.Key + (kv.Value != "" ? "=" + kv.Value : "") + "\"");
+                    args.Add("\"/" + kv.Key + (kv.Value != "" ? "=" + kv.Value + new string('\\', kv.Value.Length - kv.Value.TrimEnd('\\').Length) : "") + "\"");
                 // An explicit dir is added so the copy, running from the temp folder, removes this
                 // folder and not whatever Sys.Existing reports.
                 if (!a.ContainsKey("dir")) args.Add("\"/dir=" + d + "\"");

@@ -147,7 +147,7 @@ class SetupForm : BaseForm
         bBack = MakeButton("b_back", (s, e) => Back());
         bQuick = MakeButton("b_quick", (s, e) => Quick());
         // Starts the wizard at its first step, the install type.
-        bMore = MakeButton("b_more", (s, e) => { index = 0; ShowWizard(); });
+        bMore = MakeButton("b_more", (s, e) => { quick = false; index = 0; ShowWizard(); });
         foreach (Button b in new[] { bCancel, bFinish, bNext, bBack, bMore, bQuick })
             buttons.Controls.Add(b);
         CancelButton = bCancel;
@@ -393,6 +393,8 @@ class SetupForm : BaseForm
 
     void CatalogLoaded(List<Prog> list, string err)
     {
+        // A load started by an earlier visit of the page may already have filled the tree.
+        if (progsLoaded) return;
         if (list == null) { tDesc.Text = Localizer.Translate("catalog_err", err); Say(tDesc.Text); return; }
         progsLoaded = true;
         catalog = list;
@@ -520,8 +522,9 @@ class SetupForm : BaseForm
 
             // Speech is limited to one announcement per ten-percent band, e.g. 23 after 17 is
             // spoken, 27 after 23 is not; unknown progress (negative) is always spoken when new.
-            // lastSaid starts at -100 so the first value is always in a new band.
-            if (fresh && (pct < 0 || pct / 10 != lastSaid / 10)) { lastSaid = pct; Say(text); }
+            // lastSaid starts at -100, and goes back to it after unknown progress, so the next
+            // known value is always in a new band.
+            if (fresh && (pct < 0 || pct / 10 != lastSaid / 10)) { lastSaid = pct < 0 ? -100 : pct; Say(text); }
         }));
 
         new Thread(() =>

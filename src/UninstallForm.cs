@@ -91,7 +91,9 @@ namespace BrivaTia
             new Thread(delegate ()
             {
                 Uninstaller u = new Uninstaller();
-                u.Run(dir, machine, cache, progs, settings, docs);
+                // A failure that stops the run is listed like any item left behind, so Done runs.
+                try { u.Run(dir, machine, cache, progs, settings, docs); }
+                catch (Exception ex) { u.Problems.Add(ex.Message); }
                 // Done is marshalled back to the UI thread because it updates controls.
                 BeginInvoke(new Action(delegate { Done(u); }));
             }) { IsBackground = true }.Start();

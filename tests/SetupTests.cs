@@ -87,6 +87,7 @@ namespace Tests
             Env.Fresh();
             string failed = Localizer.Translate("catalog_err", "\0").Split('\0')[0];
             Environment.SetEnvironmentVariable("NORDEREN_UPDATES", "http://127.0.0.1:1/");
+            int waited = 0, nodes = 0;
             try
             {
                 Env.Drive(() => Application.Run(new SetupForm(null)),
@@ -99,11 +100,13 @@ namespace Tests
                         Environment.SetEnvironmentVariable("NORDEREN_UPDATES", Env.Server);
                         return Env.Click(f, "b_back");
                     },
-                    f => Env.Heading(f, "h_dir") && Env.Click(f, "b_next"),
-                    f => Env.Find<TreeView>(f, x => true).Nodes.Count == 3 && Env.Click(f, "b_cancel"),
+                    // Leaving the page and coming back before the load ends starts a second load.
+                    f => Env.Heading(f, "h_dir") && Env.Click(f, "b_next") && Env.Click(f, "b_back") && Env.Click(f, "b_next"),
+                    f => (nodes = Env.Find<TreeView>(f, x => true).Nodes.Count) > 0 && ++waited == 10 && Env.Click(f, "b_cancel"),
                     f => Env.Answer(f, DialogResult.Yes) && false);
             }
             finally { Environment.SetEnvironmentVariable("NORDEREN_UPDATES", Env.Server); }
+            Assert.Equal(3, nodes);
         }
 
         [Fact]

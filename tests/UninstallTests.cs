@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using BrivaTia;
 using Microsoft.Win32;
@@ -61,6 +63,21 @@ namespace Tests
             string dir = Installed();
             Assert.Equal(0, Env.Main("/uninstall", "/quiet", "/remove=cache,programs"));
             AssertRemoved(dir);
+
+            // The installed setup, run from its folder, goes on from a copy outside it; a folder
+            // given with a trailing backslash reaches the copy whole.
+            dir = Installed();
+            string log = dir + ".log";
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "BrivaTia.exe") + "\" /uninstall /quiet \"/dir=" + dir + "\\\\\" /remove=cache,programs \"/log=" + log + "\"")
+            { UseShellExecute = false };
+            using (Process p = Process.Start(psi))
+            {
+                Assert.True(p.WaitForExit(60000));
+                Assert.Equal(0, p.ExitCode);
+            }
+            for (int i = 0; i < 300 && !File.ReadAllText(log).Contains(" OK deinstalliert " + dir); i++) Thread.Sleep(100);
+            Assert.False(Directory.Exists(dir));
+            Assert.False(Directory.Exists(Path.Combine(Sys.UserHome(), "programs")));
         }
 
         [Fact]
