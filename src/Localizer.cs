@@ -120,7 +120,7 @@ namespace BrivaTia {
             // "b_all" and "b_none" must not share an accelerator letter with the other buttons on
             // the programs page.
             t.Add("b_all", new string[] { "&Alle ankreuzen", "Check &all" });
-            t.Add("b_none", new string[] { "&Keine ankreuzen", "Check &none" });
+            t.Add("b_none", new string[] { "&Keine ankreuzen", "Check n&one" });
             // Caption for the read-only explanation field above each page's controls.
             t.Add("explain", new string[] { "Erklärung", "Explanation" });
 
@@ -478,7 +478,7 @@ namespace BrivaTia {
             });
             // {0} is the documents folder.
             t.Add("u_docs", new string[] {
-                "P&ersönliche Dateien entfernen: deine Profile und Aufnahmen im Ordner {0}.",
+                "Pe&rsönliche Dateien entfernen: deine Profile und Aufnahmen im Ordner {0}.",
                 "Remove p&ersonal files: your profiles and recordings in the folder {0}."
             });
             // Button that starts the uninstall.
