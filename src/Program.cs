@@ -92,7 +92,7 @@ namespace BrivaTia
             if (a.TryGetValue("mode", out v) && v != "") o.Mode = v.StartsWith("m", StringComparison.OrdinalIgnoreCase) ? Mode.Machine : v.StartsWith("p", StringComparison.OrdinalIgnoreCase) ? Mode.Portable : Mode.User;
             if (a.TryGetValue("dir", out v) && v != "") o.Dir = Path.GetFullPath(v); else o.Dir = Sys.DefaultDir(o.Mode);
             if (a.TryGetValue("zip", out v) && v != "") o.Zip = Path.GetFullPath(v);
-            if (a.TryGetValue("screenreader", out v)) o.ScreenReader = Flag(a, "screenreader", true);
+            if (a.ContainsKey("screenreader")) o.ScreenReader = Flag(a, "screenreader", true);
             // Portable installs never get shortcuts or autostart, whatever the flags say.
             o.StartMenu  = o.Mode != Mode.Portable && Flag(a, "startmenu", true);
             o.Desktop    = o.Mode != Mode.Portable && Flag(a, "desktop", true);
