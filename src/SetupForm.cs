@@ -84,20 +84,20 @@ class SetupForm : BaseForm
 
         // Verzeichnis
         pDir = MakePage("dir", "");
-        Label l1 = new Label { Text = Localizer.Translate("l_dir"), AutoSize = true, Margin = new Padding(0, 8, 0, 0) };
+        Label lDir = new Label { Text = Localizer.Translate("l_dir"), AutoSize = true, Margin = new Padding(0, 8, 0, 0) };
         tDir = new TextBox { Width = 640, AccessibleName = Localizer.Plain("l_dir") };
         bBrowse = MakeButton("b_browse", (s, e) => Browse());
-        pDir.Panel.Controls.Add(l1); pDir.Panel.Controls.Add(tDir); pDir.Panel.Controls.Add(bBrowse);
+        pDir.Panel.Controls.Add(lDir); pDir.Panel.Controls.Add(tDir); pDir.Panel.Controls.Add(bBrowse);
         pDir.First = tDir;
 
         // Programme
         pProgs = MakePage("progs", "");
-        Label l2 = new Label { Text = Localizer.Translate("l_tree"), AutoSize = true };
+        Label lTree = new Label { Text = Localizer.Translate("l_tree"), AutoSize = true };
         tree = new TreeView { CheckBoxes = true, Width = 660, Height = 190, HideSelection = false,
             AccessibleName = Localizer.Plain("l_tree") };
         tree.AfterCheck += TreeAfterCheck;
         tree.AfterSelect += (s, e) => Describe();
-        Label l3 = new Label { Text = Localizer.Translate("l_desc"), AutoSize = true };
+        Label lDesc = new Label { Text = Localizer.Translate("l_desc"), AutoSize = true };
         tDesc = new TextBox { Multiline = true, ReadOnly = true, Width = 660, Height = 80,
             ScrollBars = ScrollBars.Vertical, AccessibleName = Localizer.Translate("l_desc"),
             BackColor = SystemColors.Window };
@@ -105,7 +105,7 @@ class SetupForm : BaseForm
         bAll = MakeButton("b_all", (s, e) => CheckAll(true));
         bNone = MakeButton("b_none", (s, e) => CheckAll(false));
         subrow.Controls.Add(bAll); subrow.Controls.Add(bNone);
-        foreach (Control c in new Control[] { l2, tree, l3, tDesc, subrow })
+        foreach (Control c in new Control[] { lTree, tree, lDesc, tDesc, subrow })
             pProgs.Panel.Controls.Add(c);
         pProgs.First = tree;
 
@@ -125,12 +125,12 @@ class SetupForm : BaseForm
         // Fortschritt
         pProgress = MakePage("progress", Localizer.Translate("progress"));
         pProgress.Panel.RowStyles[0] = new RowStyle(SizeType.Absolute, 100);
-        Label l4 = new Label { Text = Localizer.Translate("l_bar"), AutoSize = true };
+        Label lBar = new Label { Text = Localizer.Translate("l_bar"), AutoSize = true };
         bar = new ProgressBar { Width = 660, Height = 24, AccessibleName = Localizer.Translate("l_bar") };
         tLog = new TextBox { Multiline = true, ReadOnly = true, Width = 660, Height = 200,
             ScrollBars = ScrollBars.Vertical, AccessibleName = Localizer.Translate("l_bar"),
             BackColor = SystemColors.Window };
-        foreach (Control c in new Control[] { l4, bar, tLog }) pProgress.Panel.Controls.Add(c);
+        foreach (Control c in new Control[] { lBar, bar, tLog }) pProgress.Panel.Controls.Add(c);
 
         // Fertig
         pDone = MakePage("done", "");
