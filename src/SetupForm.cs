@@ -161,9 +161,9 @@ class SetupForm : BaseForm
         }
         else tDir.Text = Sys.DefaultDir(Mode.User);
         lastMode = CurrentMode();
-        rUser.CheckedChanged += (s, e2) => ModeChanged();
-        rMachine.CheckedChanged += (s, e2) => ModeChanged();
-        rPortable.CheckedChanged += (s, e2) => ModeChanged();
+        rUser.CheckedChanged += (s, e) => ModeChanged();
+        rMachine.CheckedChanged += (s, e) => ModeChanged();
+        rPortable.CheckedChanged += (s, e) => ModeChanged();
 
         FormClosing += OnClosing;
         // With preset answers, e.g. from the elevated helper, installation starts as soon as the
