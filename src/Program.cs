@@ -123,8 +123,7 @@ namespace BrivaTia
         private static int Uninstall(Dictionary<string, string> a)
         {
             Mode mode;
-            string loc;
-            string dir = Sys.Existing(out mode, out loc);
+            string dir = Sys.Existing(out mode, out _);
             string d;
             if (!a.TryGetValue("dir", out d) || d == "") d = dir;
             bool quiet = a.ContainsKey("quiet");

@@ -68,7 +68,7 @@ class SetupForm : BaseForm
         index = -1;
         Text = TitleBase;
 
-        existingDir = Sys.Existing(out existingMode, out string ev);
+        existingDir = Sys.Existing(out existingMode, out _);
 
         // Willkommen
         pWelcome = MakePage("welcome", Localizer.Translate("welcome") +
