@@ -18,7 +18,7 @@ namespace BrivaTia
     internal class Installer
     {
         // The room Norderen needs, as the folder page tells the user.
-        private const long NeedMb = 450;
+        public const long NeedMb = 450;
 
         // The step's text and its percent; a negative percent has no known end.
         public Action<string, int> Progress;

@@ -245,7 +245,7 @@ class SetupForm : BaseForm
         try { drive = Path.GetPathRoot(Path.GetFullPath(tDir.Text)); } catch { }
         // Shows the free space only when Sys.FreeMb returns a non-negative value; an invalid path
         // leaves the drive empty.
-        return Localizer.Translate("dir", 450L,
+        return Localizer.Translate("dir", Installer.NeedMb,
             free >= 0 ? Localizer.Translate("dir_free", drive, free) : "");
     }
 
