@@ -58,7 +58,7 @@ class SetupForm : BaseForm
     Mode lastMode;
     bool finished;
 
-    protected override string TitleBase => Localizer.Translate("title") + " 1.0";
+    protected override string TitleBase => Localizer.Translate("title") + " " + Localizer.Version;
 
     /// <summary>Vorgegebene Antworten, die sofort installiert werden, sonst null.</summary>
     public SetupForm(Options preset)
