@@ -274,7 +274,7 @@ class SetupForm : BaseForm
         o.Dir = (tDir.Text ?? "").Trim();
         // The screen reader option is true or null, never false, so an unchecked box leaves it
         // unset rather than switching it off.
-        o.ScreenReader = cSr.Checked ? (bool?)true : null;
+        o.ScreenReader = cSr.Checked ? true : null;
         bool portable = o.Mode == Mode.Portable;
         // Portable installs never create shortcuts or autostart, whatever the boxes show.
         o.StartMenu = !portable && cMenu.Checked;
