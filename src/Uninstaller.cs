@@ -114,14 +114,14 @@ namespace BrivaTia
 
 		public void Run(string dir, bool machine, bool cache, bool progs, bool settings, bool docs)
 		{
-			string for_all_u = null, for_this_u = null;
+			string startMenu = null, desktop = null;
 			var root = machine ? Registry.LocalMachine : Registry.CurrentUser;
 			// Shortcut paths recorded at install time take priority. Registry errors are ignored,
 			// and the default shortcut names below are used instead.
-			try { using (var k = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\Norderen4")) { if (k != null) { for_all_u = k.GetValue("NorderenStartMenu") as string; for_this_u = k.GetValue("NorderenDesktop") as string; } } } catch { }
-			if (string.IsNullOrEmpty(for_all_u)) for_all_u = Path.Combine(Environment.GetFolderPath(machine ? Environment.SpecialFolder.CommonPrograms : Environment.SpecialFolder.Programs), "Norderen 4.lnk");
-			if (string.IsNullOrEmpty(for_this_u)) for_this_u = Path.Combine(Environment.GetFolderPath(machine ? Environment.SpecialFolder.CommonDesktopDirectory : Environment.SpecialFolder.DesktopDirectory), "Norderen 4.lnk");
-			foreach (var f in new[] { for_all_u, for_this_u }) TryDelete(f);
+			try { using (var k = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\Norderen4")) { if (k != null) { startMenu = k.GetValue("NorderenStartMenu") as string; desktop = k.GetValue("NorderenDesktop") as string; } } } catch { }
+			if (string.IsNullOrEmpty(startMenu)) startMenu = Path.Combine(Environment.GetFolderPath(machine ? Environment.SpecialFolder.CommonPrograms : Environment.SpecialFolder.Programs), "Norderen 4.lnk");
+			if (string.IsNullOrEmpty(desktop)) desktop = Path.Combine(Environment.GetFolderPath(machine ? Environment.SpecialFolder.CommonDesktopDirectory : Environment.SpecialFolder.DesktopDirectory), "Norderen 4.lnk");
+			foreach (var f in new[] { startMenu, desktop }) TryDelete(f);
 			// The startup entry is always read from CurrentUser, even for a machine-wide removal.
 			// It is deleted only when its command mentions dir (case-insensitive), so an entry
 			// pointing elsewhere is kept.
