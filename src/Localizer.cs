@@ -72,7 +72,7 @@ namespace BrivaTia {
             // The setup window and the wizard pages.
             t.Add("title", new string[] { "Norderen 4 installieren", "Install Norderen 4" });
             // Arguments are the current step, the total number of steps and the page heading, for
-            // example "Step 2 of 6: Installation folder".
+            // example "Step 2 of 5: Installation folder".
             t.Add("step", new string[] { "Schritt {0} von {1}: {2}", "Step {0} of {1}: {2}" });
             // Keys starting with "h_" are page headings. The key without the prefix holds that
             // page's explanation text.
